@@ -61,7 +61,7 @@ public class InGameUI : Menu<InGameUI>
 
         // ObserveEveryValueChanged polls every frame. Item buttons are clickable only while the
         // player is placing on their own turn.
-        var isPlayerReadyToPlace = player.ObserveEveryValueChanged(p => p.state == Player.STATE.PLACING && p.isMyTurn);
+        var isPlayerReadyToPlace = player.ObserveEveryValueChanged(p => p.state == PlayerState.Idle && p.isMyTurn);
             
         // The pistol also needs to be held in either the permanent or the temporary inventory.
         isPlayerReadyToPlace.Select(val => val && (inventory.gotPistol || player.temporaryInventory.gotPistol)).BindToButtonOnClick(usePistolButton,

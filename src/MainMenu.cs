@@ -112,6 +112,7 @@ public class MainMenu : Menu<MainMenu> {
         openStoreButton.onClick.AddListener(StoreMenu.Show);
         storyModeButton.onClick.AddListener(StagesMenu.Show);
         facebookLoginButton.onClick.AddListener(Menus.MainMenu.FacebookConnectMenu.Show);
+        openAccountButton.onClick.AddListener(AccountMenu.Show);
 
         creationModeButton.onClick.AddListener(OpenCreationMode);
 

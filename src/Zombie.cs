@@ -553,6 +553,8 @@ public class Zombie : Human, IInteractable
             interactionIcon.SetActive(state);
     }
 
+    public IObservable<Unit> InteractObservable() => Observable.ReturnUnit();
+
     /// <summary>
     /// Dead zombies can be walked over and count as already used.
     /// </summary>

@@ -1,0 +1,5 @@
+public interface IAdsManager
+{
+    void RequestRewindTurn();
+    void RequestAdvanceLifeProduction();
+}
