@@ -153,14 +153,16 @@ namespace UnityEngine
                 sb.AppendLine(line);
             }
             sb.AppendLine("World:");
-            foreach (var g in live.Where(g => !IsUI(g) && g.GetComponent<Graphic>() == null && (g.GetComponent<Collider>() != null || g.GetComponent<Animator>() != null)))
+            foreach (var g in live.Where(g => !IsUI(g) && g.GetComponent<Graphic>() == null && g.layer != 2 && (g.GetComponent<Collider>() != null || g.GetComponent<Animator>() != null)))
             {
+                var animator = g.GetComponent<Animator>();
+                // Ground tiles show only while highlighted.
+                if (g.layer == LayerMask.NameToLayer("Tile") && (animator == null || !animator.GetBool("visible"))) continue;
                 var p = g.transform.position;
                 var f = g.transform.forward;
                 var line = $"  {g.name} at ({p.x:F1}, {p.y:F1}, {p.z:F1}) facing ({f.x:F0}, {f.z:F0})";
                 var children = g.transform.children.Where(c => c.gameObject.activeSelf).Select(c => c.name).ToList();
                 if (children.Count > 0) line += " showing " + string.Join(", ", children);
-                var animator = g.GetComponent<Animator>();
                 if (animator != null && animator.values.Count > 0)
                     line += " | " + string.Join(" ", animator.values.Select(v => $"{Animator.NameOf(v.Key)}={v.Value.value}"));
                 sb.AppendLine(line);
