@@ -20,7 +20,11 @@ namespace Scenes
                 m.Get<Button>("closeButton").gameObject.AddComponent<CanvasGroup>();
                 m.With("chapterDisplayPrefab", ChapterDisplay());
             }),
-            Prefab<StageReportMenu>(m => m.With("skulls", Skulls(m)).With("playSound", Group("play stage"))),
+            Prefab<StageReportMenu>(m =>
+            {
+                m.With("skulls", Skulls(m)).With("playSound", Group("play stage"));
+                Goals(m, "levelFinishText", "clueFoundText", "allEnemiesDeadText");
+            }),
             Prefab<DailyRewardMenu>(m => m.With("giveRewardSound", Group("daily reward"))),
             Prefab<StoreMenu>(),
             Prefab<LifeProductionMenu>(),
@@ -40,7 +44,11 @@ namespace Scenes
             Prefab<ManipulableClueMenu>(),
             Prefab<GameoverMenu>(),
             Prefab<Menus.InGame.YourLifeIsOverMenu>(),
-            Prefab<StageScoreReportMenuInGame>(m => m.With("skulls", Skulls(m)).With("audios", new[] { Group("caveira") })),
+            Prefab<StageScoreReportMenuInGame>(m =>
+            {
+                m.With("skulls", Skulls(m)).With("audios", new[] { Group("caveira") });
+                Goals(m, "levelFinishTextMesh", "clueFoundTextMesh", "allEnemiesDeadTextMesh");
+            }),
             Prefab<ClueFoundMenu>(),
             Prefab<LifeFoundMenu>(),
             Prefab<BulletFoundMenu>(),
@@ -59,8 +67,19 @@ namespace Scenes
 
         static void CloseButton(Menu menu) => Obj("closeButton", menu.transform).AddComponent<Button>().onClick.AddPersistentListener(menu.OnBackPressed);
 
-        public static GameObject[] Skulls(Component parent) =>
-            Enumerable.Range(1, 3).Select(i => Obj($"skull{i}", parent.transform)).ToArray();
+        public static GameObject[] Skulls(Component parent) => Enumerable.Range(1, 3).Select(i =>
+        {
+            var skull = Obj($"skull{i}", parent.transform).AddComponent<Image>();
+            skull.sprite = Sprite("skull");
+            return skull.gameObject;
+        }).ToArray();
+
+        /// <summary>The three goals of a stage report, in the order finish, clue, zombies.</summary>
+        static void Goals(Menu menu, params string[] fields)
+        {
+            var goals = new[] { "Finish the level", "Find the clue", "Kill every zombie" };
+            for (var i = 0; i < 3; i++) menu.Get<TMPro.TextMeshProUGUI>(fields[i]).text = goals[i];
+        }
 
         static ChapterDisplay ChapterDisplay()
         {

@@ -73,6 +73,7 @@ namespace Scenes
         static GameObject[] Backgrounds(Transform parent) => Enumerable.Range(1, 3).Select(i =>
         {
             var image = Obj($"background{i}", parent).AddComponent<Image>();
+            image.sprite = Sprite($"background{i}");
             image.color = new Color(1, 1, 1, i == 1 ? 1 : 0);
             return image.gameObject;
         }).ToArray();

@@ -147,8 +147,12 @@ namespace UnityEngine
                 var line = "  " + Path(g);
                 var text = Text(g);
                 if (text != null) line += $": \"{text}\"";
+                var style = g.components.Select(c => Member(c, "fontStyle")).FirstOrDefault(v => v != null);
+                if (style != null && style.ToString() != "Normal") line += $" ({style})";
                 if (g.GetComponent<Selectable>() is Selectable s) line += s is Slider slider ? $" [slider {slider.value:F2}]" : s.interactable ? " [button]" : " [button, disabled]";
                 else if (g.GetComponent<IPointerClickHandler>() != null) line += " [clickable]";
+                else if (g.GetComponent<CanvasGroup>() is CanvasGroup group) line += $" [alpha {group.alpha:F2}]";
+                else if (g.GetComponent<Image>() is Image image) line += $" [image {(image.overrideSprite ?? image.sprite)?.name}, alpha {image.color.a:F2}]";
                 if (Hidden(g)) line += " (hidden)";
                 sb.AppendLine(line);
             }
@@ -160,7 +164,7 @@ namespace UnityEngine
                 if (g.layer == LayerMask.NameToLayer("Tile") && (animator == null || !animator.GetBool("visible"))) continue;
                 var p = g.transform.position;
                 var f = g.transform.forward;
-                var line = $"  {g.name} at ({p.x:F1}, {p.y:F1}, {p.z:F1}) facing ({f.x:F0}, {f.z:F0})";
+                var line = $"  {g.name} at ({p.x:F1}, {p.y:F1}, {p.z:F1}) facing ({Mathf.RoundToInt(f.x)}, {Mathf.RoundToInt(f.z)})";
                 var children = g.transform.children.Where(c => c.gameObject.activeSelf).Select(c => c.name).ToList();
                 if (children.Count > 0) line += " showing " + string.Join(", ", children);
                 if (animator != null && animator.values.Count > 0)
@@ -176,8 +180,8 @@ namespace UnityEngine
             return sb.ToString();
         }
 
-        static bool IsUI(GameObject g) =>
-            g.GetComponent<Selectable>() != null || g.GetComponent<IPointerClickHandler>() != null || Text(g) != null;
+        static bool IsUI(GameObject g) => g.GetComponent<Selectable>() != null || g.GetComponent<IPointerClickHandler>() != null
+                                          || g.GetComponent<CanvasGroup>() != null || g.GetComponent<Image>() != null || Text(g) != null;
 
         static bool Hidden(GameObject g)
         {
@@ -189,13 +193,13 @@ namespace UnityEngine
         static string Text(GameObject g)
         {
             foreach (var c in g.components)
-            {
-                var type = c.GetType();
-                var value = type.GetProperty("text", BindingFlags.Instance | BindingFlags.Public)?.GetValue(c)
-                            ?? type.GetField("text", BindingFlags.Instance | BindingFlags.Public)?.GetValue(c);
-                if (value is string s) return s;
-            }
+                if (Member(c, "text") is string s) return s;
             return null;
         }
+
+        /// <summary>A public field or property of that name, as a reader of the screen sees it.</summary>
+        static object Member(Component c, string name) =>
+            c.GetType().GetProperty(name, BindingFlags.Instance | BindingFlags.Public)?.GetValue(c)
+            ?? c.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public)?.GetValue(c);
     }
 }
