@@ -12,9 +12,20 @@ namespace UnityEngine
 {
     public static class Device
     {
-        /// <summary>The active object of that name (or "Parent/Name"), the most recently made first.</summary>
-        public static GameObject Find(string name) =>
-            Engine.LiveObjects().Reverse().FirstOrDefault(g => g.name == name || Path(g).EndsWith("/" + name));
+        /// <summary>
+        /// The active object of that name; "A/B/Name" also asks for ancestors named A then B. Of several, the most
+        /// recently made, or with "#k" the k-th in the order they were made.
+        /// </summary>
+        public static GameObject Find(string name)
+        {
+            var hash = name.LastIndexOf('#');
+            var index = hash > 0 && int.TryParse(name.Substring(hash + 1), out var k) ? k : 0;
+            var parts = (index > 0 ? name.Substring(0, hash) : name).Split('/');
+            var matches = Engine.LiveObjects().Where(g => g.name == parts[parts.Length - 1] && Under(g.transform.parent, parts, parts.Length - 2)).ToList();
+            return index > 0 ? matches.ElementAtOrDefault(index - 1) : matches.LastOrDefault();
+        }
+
+        static bool Under(Transform t, string[] parts, int i) => i < 0 || t != null && Under(t.parent, parts, t.name == parts[i] ? i - 1 : i);
 
         static string Path(GameObject g) => g.transform.parent == null ? g.name : Path(g.transform.parent.gameObject) + "/" + g.name;
 
@@ -30,9 +41,15 @@ namespace UnityEngine
             return go;
         }
 
+        /// <summary>To the handlers of the object or, when it has none, of its nearest ancestor that has one.</summary>
         static void Send<T>(GameObject go, Action<T> call)
         {
-            foreach (var handler in go.GetComponents<T>()) call(handler);
+            for (var t = go.transform; t != null; t = t.parent)
+            {
+                var handlers = t.GetComponents<T>();
+                foreach (var handler in handlers) call(handler);
+                if (handlers.Length > 0) return;
+            }
         }
 
         static PointerEventData Data(GameObject go) => new PointerEventData { position = go.transform.position };
