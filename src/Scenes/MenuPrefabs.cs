@@ -26,17 +26,18 @@ namespace Scenes
                 Goals(m, "levelFinishText", "clueFoundText", "allEnemiesDeadText");
             }),
             Prefab<DailyRewardMenu>(m => m.With("giveRewardSound", Group("daily reward"))),
-            Prefab<StoreMenu>(),
+            Prefab<StoreMenu>(CloseButton),
             Prefab<LifeProductionMenu>(),
-            Prefab<FacebookConnectMenu>(),
+            Prefab<FacebookConnectMenu>(CloseButton),
             Prefab<AccountMenu>(m => m.Get<Button>("closeButton").onClick.AddPersistentListener(m.OnBackPressed)),
-            Prefab<YourLifeIsOverMainMenu>(),
+            Prefab<YourLifeIsOverMainMenu>(CloseButton),
             Prefab<ThanksForPlayMenu>(CloseButton),
             Prefab<GenericFoundMenu>(CloseButton),
             Prefab<ChapterCluesFoundMenu>(m =>
             {
                 m.Get<HorizontalScrollSnap>("scrollController").content = m.Get<Transform>("cluesContainer");
                 m.With("chapterClueDisplayPrefab", PrefabObj("ChapterClueDisplay").Add<ChapterClueDisplay>());
+                CloseButton(m);
             }),
             Prefab<ErrorMenu>(),
             Prefab<SimpleNotificationMenu>(),
