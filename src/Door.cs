@@ -73,6 +73,7 @@ public class Door : Interactable
             if (brilho) brilho.SetActive(false);
 
             OpenDoor();
+            EmitInteractionEvent();
             return Observable.ReturnUnit().Subscribe(observer);
         });
     }

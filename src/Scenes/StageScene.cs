@@ -167,7 +167,7 @@ namespace Scenes
         static void Player()
         {
             var player = Obj("Player").Add<Player>();
-            Human(player, 8);
+            Human(player, 8).runtimeAnimatorController = Controller("Player", "is_dead", "is_walking", "box_is_moving");
             player.gameObject.AddComponent<CommandsFromAnimation>();
             foreach (var hand in new[] { "smokingPipe", "stone", "bottle", "flask", "knife", "pistol", "pistolSplash", "bandage" })
                 player.Child(hand).SetActive(false);
@@ -194,10 +194,17 @@ namespace Scenes
                 .With("attackClip", Clip("zombie attack")).With("dieClip", Clip("zombie dies"));
         }
 
-        /// <summary>The root motion of the zombie's walks (one to three tiles) and turns.</summary>
+        /// <summary>A controller declaring the bool parameters that a turn's rewind sets back.</summary>
+        static RuntimeAnimatorController Controller(string name, params string[] bools) => new RuntimeAnimatorController
+        {
+            name = name,
+            parameters = bools.Select(b => new AnimatorControllerParameter { name = b, type = AnimatorControllerParameterType.Bool }).ToList()
+        };
+
+        /// <summary>The zombie's controller: its bools, and the root motion of its walks (one to three tiles) and turns.</summary>
         static RuntimeAnimatorController ZombieController()
         {
-            var controller = new RuntimeAnimatorController { name = "Zombie" };
+            var controller = Controller("Zombie", "isDead", "isStuned");
             for (var i = 0; i < 3; i++)
                 controller.motions.Add(new RootMotion { trigger = "onWalk", condition = "walkIndex", value = i, move = Vector3.forward * (i + 1) });
             controller.motions.Add(new RootMotion { trigger = "onTurnLeft", turn = -90 });

@@ -25,6 +25,7 @@ namespace UnityEngine
 
     public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
 
+    [Serializable]
     public class AnimatorControllerParameter
     {
         public string name;
@@ -35,6 +36,8 @@ namespace UnityEngine
     /// <summary>The controller asset's part that moves the root: the motion a trigger starts (scene data).</summary>
     public class RuntimeAnimatorController : Object
     {
+        /// <summary>The parameters the controller declares, at their defaults until set.</summary>
+        public List<AnimatorControllerParameter> parameters = new List<AnimatorControllerParameter>();
         public List<RootMotion> motions = new List<RootMotion>();
     }
 
@@ -76,7 +79,9 @@ namespace UnityEngine
         internal static string NameOf(int hash) => names.TryGetValue(hash, out var n) ? n : hash.ToString();
 
         public AnimatorControllerParameter[] parameters => values
-            .Select(p => new AnimatorControllerParameter { name = NameOf(p.Key), type = p.Value.type }).ToArray();
+            .Select(p => new AnimatorControllerParameter { name = NameOf(p.Key), type = p.Value.type })
+            .Concat(runtimeAnimatorController?.parameters ?? new List<AnimatorControllerParameter>())
+            .GroupBy(p => p.name).Select(g => g.First()).ToArray();
 
         void Set(int id, AnimatorControllerParameterType type, object value) => values[id] = (type, value);
         T Get<T>(int id) => values.TryGetValue(id, out var v) && v.value is T t ? t : default;
