@@ -40,7 +40,7 @@ namespace Scenes
             var camera = Camera.main ?? Object.FindObjectsOfType<Camera>().First();
             camera.transform.position = new Vector3(4.5f, 12, -3);
             camera.transform.eulerAngles = new Vector3(60, 0, 0);
-            var limiter = Obj("CameraLimiter", null, 4.5f, 0, 2.5f);
+            var limiter = Obj("CameraLimiter", null, 4.5f, 0, -2.5f);
             limiter.layer = 2;
             limiter.AddComponent<BoxCollider>().size = new Vector3(40, 1, 40);
             camera.gameObject.AddComponent<CameraController>().With("camLimiter", limiter.GetComponent<BoxCollider>())
