@@ -167,7 +167,10 @@ namespace Scenes
         static void Player()
         {
             var player = Obj("Player").Add<Player>();
-            Human(player, 8).runtimeAnimatorController = Controller("Player", "is_dead", "is_walking", "box_is_moving");
+            var controller = Controller("Player", "is_dead", "is_walking", "box_is_moving");
+            // The combo stab ends on the zombie's tile.
+            controller.motions.Add(new RootMotion { trigger = "on_attack", condition = "attack_type", value = 1, move = Vector3.forward });
+            Human(player, 8).runtimeAnimatorController = controller;
             player.gameObject.AddComponent<CommandsFromAnimation>();
             foreach (var hand in new[] { "smokingPipe", "stone", "bottle", "flask", "knife", "pistol", "pistolSplash", "bandage" })
                 player.Child(hand).SetActive(false);

@@ -30,7 +30,6 @@ namespace UnityEngine
     {
         public string name;
         public AnimatorControllerParameterType type;
-        public int nameHash => Animator.StringToHash(name);
     }
 
     /// <summary>The controller asset's part that moves the root: the motion a trigger starts (scene data).</summary>
@@ -57,6 +56,7 @@ namespace UnityEngine
     public class Animator : Behaviour
     {
         public RuntimeAnimatorController runtimeAnimatorController;
+        readonly List<int> pending = new List<int>();
         RootMotion motion;
         float motionTime;
         static readonly Dictionary<int, string> names = new Dictionary<int, string>();
@@ -90,17 +90,22 @@ namespace UnityEngine
         public void SetTrigger(int id)
         {
             Set(id, AnimatorControllerParameterType.Trigger, true);
-            var started = runtimeAnimatorController?.motions.FirstOrDefault(m => StringToHash(m.trigger) == id &&
-                (string.IsNullOrEmpty(m.condition) || GetInteger(m.condition) == m.value));
-            if (started != null)
+            pending.Add(id);
+        }
+
+        /// <summary>At the animator's update: a trigger set since the last one starts its motion, read with the
+        /// parameters as they are now; the motion moves the root.</summary>
+        internal void MoveRoot(float deltaTime)
+        {
+            foreach (var id in pending)
             {
+                var started = runtimeAnimatorController?.motions.FirstOrDefault(m => StringToHash(m.trigger) == id &&
+                    (string.IsNullOrEmpty(m.condition) || GetInteger(m.condition) == m.value));
+                if (started == null) continue;
                 motion = started;
                 motionTime = 0;
             }
-        }
-
-        internal void MoveRoot(float deltaTime)
-        {
+            pending.Clear();
             if (motion == null || !applyRootMotion) return;
             var step = Math.Min(deltaTime, motion.duration - motionTime) / motion.duration;
             transform.position += transform.rotation * motion.move * step;
@@ -123,6 +128,7 @@ namespace UnityEngine
         public void Rebind()
         {
             motion = null;
+            pending.Clear();
             foreach (var key in values.Where(v => v.Value.type == AnimatorControllerParameterType.Trigger).Select(v => v.Key).ToList())
                 values.Remove(key);
         }

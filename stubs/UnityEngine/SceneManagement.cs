@@ -12,7 +12,6 @@ namespace UnityEngine.SceneManagement
         internal Scene(SceneRecord record) => this.record = record;
         public int buildIndex => record?.buildIndex ?? -1;
         public string name => record?.name;
-        public bool IsValid() => record != null;
         public GameObject[] GetRootGameObjects() => record?.objects.Where(g => g.transform.parent == null).ToArray() ?? new GameObject[0];
         public override bool Equals(object o) => o is Scene s && s.record == record;
         public override int GetHashCode() => record?.GetHashCode() ?? 0;
@@ -23,7 +22,6 @@ namespace UnityEngine.SceneManagement
     public static class SceneManager
     {
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
-        public static int sceneCountInBuildSettings => Engine.BuildScenes.Count;
         public static Scene GetActiveScene() => new Scene(Engine.active);
 
         /// <summary>The scene is loaded at the end of this frame.</summary>

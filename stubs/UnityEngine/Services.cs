@@ -13,7 +13,6 @@ namespace UnityEngine
         public static float deltaTime => Engine.inFixedStep ? fixedDeltaTime : Engine.deltaTime;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float unscaledTime => (float)Engine.unscaledTime;
-        public static float unscaledDeltaTime => Engine.FrameSeconds;
         public static int frameCount => Engine.frameCount;
         public static float timeScale { get => Engine.timeScale; set => Engine.timeScale = value; }
     }
@@ -36,7 +35,6 @@ namespace UnityEngine
         public static void Log(object message, Object context) => Write(LogType.Log, message);
         public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
         public static void LogFormat(Object context, string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
-        public static void LogWarning(object message) => Write(LogType.Warning, message);
         public static void LogError(object message) => Write(LogType.Error, message);
         public static void LogError(object message, Object context) => Write(LogType.Error, message);
         public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
@@ -142,7 +140,6 @@ namespace UnityEngine
     }
 
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
     public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
     public sealed class SpaceAttribute : Attribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
     public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
