@@ -139,15 +139,8 @@ namespace UniRx
             return disposable;
         }
 
-        public static T AddTo<T>(this T disposable, Component component) where T : IDisposable
-        {
-            if (component == null)
-            {
-                disposable.Dispose();
-                return disposable;
-            }
-            return AddTo(disposable, component.gameObject);
-        }
+        public static T AddTo<T>(this T disposable, Component component) where T : IDisposable =>
+            AddTo(disposable, component != null ? component.gameObject : null);
 
         public static T AddTo<T>(this T disposable, CompositeDisposable container) where T : IDisposable
         {
