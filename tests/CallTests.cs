@@ -15,17 +15,19 @@ public class CallTests
     public void InGameStoreSellsLivesRestartsAndQuits()
     {
         Game.Start(3);
-        Game.Inventory.money = 500;
+        Game.Inventory.money = 100;
+        Game.Drag((0, 0), (1, 0));
+        var stageCoins = Game.Find<Player>().temporaryInventory.money;
         InGameStoreMenu.Show();
         Engine.Wait(0.5f);
         Assert.True(Game.IsOpen<InGameStoreMenu>());
         Device.Click("buy1LifeWithCoinButton");
         Assert.Equal(6, Game.Inventory.life);
-        Assert.Equal(350, Game.Inventory.money);
+        Assert.Equal((0, 100 + stageCoins - 150), (Game.Find<Player>().temporaryInventory.money, Game.Inventory.money));
         Assert.False(Interactable("buy3LifeWithCoinButton"));
         Device.Click("buy1000CoinsWithRealMoneyButton");
         Engine.Wait(0.5f);
-        Assert.Equal(350, Game.Inventory.money);
+        Assert.Equal(100 + stageCoins - 150, Game.Inventory.money);
         Assert.True(Game.IsOpen<ErrorMenu>());
 
         var stage = GameManager.instance;

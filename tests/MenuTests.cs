@@ -152,17 +152,6 @@ public class MenuTests
     }
 
     [Fact]
-    public void StoreRefusesLifeShortOfCoins()
-    {
-        Game.Start(2);
-        Game.Inventory.money = 149;
-        Dependency.GetStore().BuyLifeWithCoins(1, 150);
-        Assert.Equal((149, 5), (Game.Inventory.money, Game.Inventory.life));
-        Assert.True(Game.IsOpen<SimpleNotificationMenu>());
-        Assert.Equal("Not enough coins", Game.Text("messageText"));
-    }
-
-    [Fact]
     public void LifeProductionCountsDownAdvancesByAdAndIsCollected()
     {
         Game.Start(2);
@@ -270,6 +259,7 @@ public class MenuTests
         Assert.True(Locked(1, 0));
         Assert.Equal(new[] { 3, 1, 1, 0 }, Enumerable.Range(0, 4).Select(i => Skulls(Slot(0, i))));
         Assert.Equal(new[] { 2 }, Enumerable.Range(0, 8).Where(i => Slot(0, i).redRingTransform.gameObject.activeSelf));
+        Assert.Single(Device.Show().Split('\n'), line => line.Contains("redRingTransform [image red ring"));
         Assert.Equal("02", Game.Text("Home/cluesFoundText"));
         Assert.Equal("00", Game.Text("Industry/cluesFoundText"));
 

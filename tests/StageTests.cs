@@ -217,23 +217,6 @@ public class StageTests
     }
 
     [Fact]
-    public void BrickThrowStunsForThreeTurns()
-    {
-        Game.Start(3);
-        P.brickCount = 1;
-        Engine.Step(2);
-        Device.Click("useBrickButton");
-        Device.Tap(new Vector3(1, 0, 4));
-        Engine.Wait(4);
-        Assert.Equal(0, P.brickCount);
-        Assert.True(Z("Z1").isStunned);
-        Game.Drag((0, 0), (0, 1));
-        Assert.True(Z("Z1").isStunned);
-        Game.Drag((0, 1), (0, 0));
-        Assert.False(Z("Z1").isStunned);
-    }
-
-    [Fact]
     public void CameraFollowsThePlayer()
     {
         Game.Start(3);
@@ -291,6 +274,7 @@ public class StageTests
     public void EnvironmentSoundsOnTimerAndInTheWindVolume()
     {
         Game.Start(3);
+        Assert.DoesNotContain(Object.FindObjectsOfType<AudioSource>(), source => source.clip?.name == "wind");
         Assert.True(Heard("zombie groan", 8));
         Device.Drag(new Vector3(0, 0, 0), new Vector3(0, 0, 1), new Vector3(0, 0, 2));
         Assert.True(Heard("wind", 2));

@@ -88,6 +88,7 @@ namespace Scenes
             chapter.gameObject.AddComponent<Animator>();
             var slot = PrefabObj("SingleStageDisplay").Add<SingleStageDisplay>();
             slot.With("skulls", Skulls(slot));
+            slot.redRingTransform.gameObject.AddComponent<Image>().sprite = Sprite("red ring");
             chapter.With("stageDisplayPrefab", slot);
             for (var i = 1; i <= 2; i++) Obj($"page{i}", chapter.Get<Transform>("paginationTransform")).Add<PaginationShit>();
             return chapter;

@@ -89,7 +89,8 @@ namespace Scenes
             groans.triggers = new Trigger[] { new TimeTrigger { min = 4, max = 8 } };
             groans.condition = new ZombieCondition { hasZombieAlive = true };
             groans.audioGroup = Group("zombie groan");
-            var wind = Box(Obj("WindVolume", null, 1, 0.5f, 2), new Vector3(3, 1, 1), 2);
+            // Above the tiles' entity detectors (up to 1), where a walker's collider (up to 2) reaches.
+            var wind = Box(Obj("WindVolume", null, 1, 1.6f, 2), new Vector3(3, 1, 1), 2);
             wind.GetComponent<BoxCollider>().isTrigger = true;
             var windSound = wind.AddComponent<EnvironmentSound>();
             windSound.triggers = new Trigger[] { new ColliderTrigger { collider = wind.GetComponent<BoxCollider>() } };

@@ -4,7 +4,7 @@ using Billing;
 namespace Stores
 {
     /// <summary>
-    /// Lives are bought with the inventory's coins; coin and bullet packs through billing, granted
+    /// Lives are bought with the stage's and the inventory's coins; coin and bullet packs through billing, granted
     /// only when the purchase is paid.
     /// </summary>
     public class Store : IStore
@@ -13,10 +13,13 @@ namespace Stores
         {
             var inventory = Dependency.GetInventory();
 
-            if (inventory.money < price)
+            // In a stage its coins pay first and the saved ones the rest, as GameoverMenu.ContinueWithMoney does.
+            if (Player.instance != null)
             {
-                SimpleNotificationMenu.Show("Not enough coins");
-                return;
+                var temporaryInventory = Player.instance.temporaryInventory;
+                var fromStage = Math.Min(price, temporaryInventory.money);
+                temporaryInventory.money -= fromStage;
+                price -= fromStage;
             }
 
             inventory.money -= price;

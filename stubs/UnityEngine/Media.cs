@@ -1,5 +1,6 @@
-// Stand-in for the Unity engine (UnityEngine): animation, audio and particles as plain state holders (no motion, no
-// sound, no pixels); sprites and clips are blank placeholder assets.
+// Stand-in for the Unity engine (UnityEngine): animation, audio and particles as plain state holders (no sound, no
+// pixels), but for the Animator moving its root by the controller's root motion for a trigger; sprites and clips are
+// blank placeholder assets.
 using System;
 using System.Collections;
 using System.Collections.Generic;

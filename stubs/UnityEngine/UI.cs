@@ -54,7 +54,6 @@ namespace UnityEngine.Events
     {
         [NonSerialized] List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) => (listeners ??= new List<UnityAction<T0>>()).Add(call);
-        public void RemoveListener(UnityAction<T0> call) => listeners?.Remove(call);
 
         public void Invoke(T0 arg)
         {

@@ -38,8 +38,6 @@ namespace Zenject
             foreach (var type in types) byType[type] = binding;
         }
 
-        public T Resolve<T>() => (T) Resolve(typeof(T));
-
         public object Resolve(Type type)
         {
             for (var container = this; container != null; container = container.parent)
