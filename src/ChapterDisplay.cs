@@ -50,6 +50,7 @@ public class ChapterDisplay : MonoBehaviour
         {
             Destroy(stageDisplaysContainer.GetChild(i).gameObject);
         }
+        stageDisplayList.Clear();
     }
 
     /// <summary>

@@ -18,6 +18,7 @@ public class Door : Interactable
     [SerializeField] GameObject brilho;
     [SerializeField] float targetAngle;
     bool isOpen;
+    Tween openTween;
 
     AudioManager audioSystem;
 
@@ -58,7 +59,7 @@ public class Door : Interactable
         audioSystem.PlayGroup("abrindo porta");
 
         // Starts 0.2 s later and rotates for 1 second about Y to targetAngle.
-        doorTransform
+        openTween = doorTransform
             .DORotate(new Vector3(0, targetAngle), 1)
             .SetDelay(.2f);
     }
@@ -95,8 +96,8 @@ public class Door : Interactable
     {
         base.OnRewindTurn(hashtable);
         isOpen = (bool)hashtable["isOpen"];
-        // The rotation is set directly, so a rewind during the open tween can be overwritten by
-        // the tween.
+        // A running open tween is stopped, so it cannot turn the door on after the rewind.
+        openTween?.Kill();
         doorTransform.rotation = (Quaternion)hashtable["rot"];
     }
 

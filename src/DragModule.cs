@@ -28,11 +28,12 @@ public class DragModule : CameraModule {
     public event Action<Vector3> OnDragEnd;
 
     /// <summary>
-    /// Dragging is ignored over UI, in panorama mode, or while the player is drawing a walk path.
+    /// Dragging is ignored over UI (a drag already under way goes on to its end), in panorama
+    /// mode, or while the player is drawing a walk path.
     /// </summary>
     public override void Update() {
         var pcDragCondition =
-            EventSystem.current.IsPointerOverGameObject() ||
+            EventSystem.current.IsPointerOverGameObject() && isPlayerDragging == false ||
             followModule.isOnPanoramaMode ||
             player.isCreatingWalkPath;
 

@@ -67,8 +67,8 @@ public class InGameUI : Menu<InGameUI>
         isPlayerReadyToPlace.Select(val => val && (inventory.gotPistol || player.temporaryInventory.gotPistol)).BindToButtonOnClick(usePistolButton,
             _ => { player.UsePistol(); }).AddTo(this);
             
-        Observable.Merge(inventory.GotPistolAsObservable(), temporaryInventory.GotPistolAsObservable()).Subscribe(playerGotPistol => {
-            usePistolButton.gameObject.SetActive(playerGotPistol);
+        Observable.Merge(inventory.GotPistolAsObservable(), temporaryInventory.GotPistolAsObservable()).Subscribe(_ => {
+            usePistolButton.gameObject.SetActive(inventory.gotPistol || temporaryInventory.gotPistol);
         }).AddTo(this);
         
         isPlayerReadyToPlace.BindToButtonOnClick(useBrickButton,
@@ -88,7 +88,7 @@ public class InGameUI : Menu<InGameUI>
         lifeText.text = inventory.life.ToString();
         // The money and bullet counters show the sum of both inventories.
         moneyText.text = (temporaryInventory.money + inventory.money).ToString();
-        bulletText.text = inventory.bullets.ToString();
+        bulletText.text = (inventory.bullets + temporaryInventory.bullets).ToString();
         
         var moneyChangeAsObservable = Observable.Merge(temporaryInventory.MoneyAsObservable(),
             inventory.MoneyAsObservable()).Select(_ => temporaryInventory.money + inventory.money);
@@ -180,13 +180,15 @@ public class InGameUI : Menu<InGameUI>
     }
 
     /// <summary>
-    /// Any focus change forces panorama mode off, so a pointer-up lost while unfocused cannot leave
-    /// the camera stuck.
+    /// Any focus change forces panorama mode off and gives the player back its input, so a
+    /// pointer-up lost while unfocused cannot leave the camera or the player stuck.
     /// </summary>
     void OnApplicationFocus(bool hasFocus)
     {
         if (followModule != null)
             followModule.SetPanoramaMode(false);
+        if (player != null)
+            player.enabled = true;
     }
 
     /// <summary>

@@ -35,10 +35,9 @@ public class Inventory
     Subject<bool> gotPistolSubject;
 
     /// <summary>
-    /// Kept out of the JSON because readonly fields are not serialized, so an instance built by
-    /// Load falls back to the default constructor's key.
+    /// Kept out of the JSON, as a private field without SerializeField; Load sets it again.
     /// </summary>
-    readonly string playerPrefsKey;
+    string playerPrefsKey;
 
 
     #region properties
@@ -206,12 +205,13 @@ public class Inventory
     {
         // With no saved data this returns a fresh inventory (5 lives, 0 money) without saving it.
         if (!PlayerPrefs.HasKey(playerPrefsKey))
-            return new Inventory();
+            return new Inventory(playerPrefsKey);
 
         var json = PlayerPrefs.GetString(playerPrefsKey);
         // FromJson goes through the parameterless constructor first, so the subjects exist before
         // the saved fields are filled in.
         var inv = JsonUtility.FromJson<Inventory>(json);
+        inv.playerPrefsKey = playerPrefsKey;
 
         return inv;
     }

@@ -26,8 +26,8 @@ public class ItemShowOffMenu : Menu<ItemShowOffMenu>
 		// Set before parenting with worldPositionStays false, so (0, 0, 3) becomes a local offset
 		// three units in front of the camera.
 		item.transform.position = new Vector3(0, 0, 3);
-		//Parent to camera
-		item.transform.SetParent(cam.transform, false);
+		//Parent to the camera that finalPos is local to
+		item.transform.SetParent(showSetup.targetCamera.transform, false);
 
 		//Spin shit
 		item.transform.UpdateAsObservable().Subscribe(_ =>{
@@ -59,13 +59,14 @@ public class ItemShowOffMenu : Menu<ItemShowOffMenu>
 			.Subscribe(_ => 
 			{
 				// Flies to finalPos, which is local to the camera, while shrinking, then destroys
-				// the item and closes.
+				// the item when asked (a copy always) and closes.
 				DOTween.Sequence ()
 					.Append(item.transform.DOLocalMove(showSetup.finalPos, .5f))
 					.Join(item.transform.DOScale(0, .6f))
 					.OnComplete(() => 
 					{
-						Destroy(item);
+						if (showSetup.destroyItemOnEnd)
+							Destroy(item);
 						Close();
 					});
 			});
@@ -129,8 +130,10 @@ public class ShowSetup
 	{
 		if (isPrefab)
 		{
-			// With isPrefab true, the default, a copy is made and the passed object is left as is.
+			// With isPrefab true, the default, a copy is made and the passed object is left as is;
+			// the copy is destroyed at the end of the show.
 			itemGO = UnityEngine.Object.Instantiate(item);
+			destroyItemOnEnd = true;
 		}
 		else
 		{

@@ -124,7 +124,7 @@ public class PainelIndustria : Interactable
 
             // Vapor Particle
             if (particles.Length > 0)
-                Observable.Timer(1.5f)
+                Observable.Timer(TimeSpan.FromSeconds(1.5f))
                     // Wait until lever reach the maximum inclination
                     .Subscribe(_ =>
                     {
@@ -136,7 +136,7 @@ public class PainelIndustria : Interactable
             
             // Back to main camera
             Observable
-                .Timer(alavancaAnim.TrueNull() ? 2f : alavancaAnim.GetClips()[0].length) // Wait until player pull the lever
+                .Timer(TimeSpan.FromSeconds(alavancaAnim.TrueNull() ? 2f : alavancaAnim.GetClips()[0].length)) // Wait until player pull the lever
                 .AsUnitObservable()
                 .Do(_ => ToggleToMainCamera())
                 .Subscribe(observer);

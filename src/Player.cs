@@ -469,10 +469,10 @@ public class Player : Human
 			}
 			else
 			{
-				if (isMyTurn == false)
-					GameManager.instance.SkipEnemiesTurn();
+				// The walk runs only if the enemies' turn could be skipped, as for a box push.
+				var enemiesTurnSkipped = isMyTurn || GameManager.instance.SkipEnemiesTurn();
 				
-				if (!isDead)
+				if (enemiesTurnSkipped && !isDead)
 				{
 					// The turn is saved before any action runs, so a rewind restores the state
 					// from before the move.
@@ -1024,6 +1024,10 @@ public class Player : Human
 				if(zombie.CanFallToDirection(Entities.Human.Direction.Backward))
 					comboList.Add(AnimKeys.ComboDirection.Backwards);
 						
+				// With no side to fall to, the zombie is stabbed where it stands
+				if (comboList.Count == 0)
+					return AttackSimpleStab(zombie).Subscribe(observer);
+				
 				// Choose a random index
 				var comboDirectionIndex = UnityEngine.Random.Range(0, comboList.Count);
 				var comboDirection = (int)comboList[comboDirectionIndex];
@@ -1031,13 +1035,18 @@ public class Player : Human
 				// Run die animation and wait for effect signal				
 				zombie.DieWithCombo(gameObject, comboDirection);
 
+				var c = new CompositeDisposable();
+				
 				commandsFromAnimation
 					.On("facadaParticle")
 					.Take(1)
 					.Subscribe(_ =>
-						zombie.dieParticle.Play());
+						zombie.dieParticle.Play())
+					.AddTo(c);
 				
-				return RunAttackAnim(1, comboDirection).Subscribe(observer);
+				// Disposing this cancels both the particle hook and the attack.
+				RunAttackAnim(1, comboDirection).Subscribe(observer).AddTo(c);
+				return c;
 			});
 		}
 		
@@ -1157,7 +1166,7 @@ public class Player : Human
 							.Do(_ =>
 							{
 								// Timers for audio to sync with animation
-								Observable.Timer(0.6f)
+								Observable.Timer(TimeSpan.FromSeconds(0.6f))
 									.Subscribe(__ => audioSystem.PlayGroup("atirar objeto"));
 								Observable.Timer(TimeSpan.FromSeconds(0.8f))
 									.Subscribe(__ => audioSystem.PlayGroup("impacto tijolo"));

@@ -9,6 +9,7 @@ public class SimpleNotificationMenu : Menu<SimpleNotificationMenu>
 {
 	[SerializeField]
 	private TextMeshProUGUI messageText;
+	private IDisposable closeTimer;
 	
 	public static void Show(string message)
 	{
@@ -16,9 +17,10 @@ public class SimpleNotificationMenu : Menu<SimpleNotificationMenu>
 
 		instance.messageText.text = message;
 
-		// Closes itself after three seconds; AddTo ties the timer to the menu so it is dropped if
-		// the menu is destroyed.
-		Observable.Timer(TimeSpan.FromSeconds(3))
+		// Closes itself three seconds after the last Show, whose timer replaces the earlier one;
+		// AddTo ties the timer to the menu so it is dropped if the menu is destroyed.
+		instance.closeTimer?.Dispose();
+		instance.closeTimer = Observable.Timer(TimeSpan.FromSeconds(3))
 			.Subscribe(_ => Close())
 			.AddTo(instance);
 	}

@@ -149,10 +149,10 @@ public class StagesMenu : SimpleMenu<StagesMenu>
         var   swypeVector   = max - init;
         // Threshold is in viewport units, so 0.2 is a fifth of the screen regardless of
         // resolution.
-        var   isSwipe       = swypeDistance >= 0.2f;
+        var   isSwipe       = swypeDistance >= 0.2f && Mathf.Abs(swypeVector.x) > Mathf.Abs(swypeVector.y);
 
-        // Any swipe of enough length with non-positive x counts as previous, including vertical
-        // ones.
+        // Only a mostly horizontal swipe of enough length turns the page; non-positive x counts as
+        // previous.
         var isHorizontal = swypeVector.x > 0;
 
         if (isSwipe)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using DG.Tweening;
 using Entities.Human;
 using Entities.Human.Zombie;
@@ -362,7 +363,7 @@ public class Zombie : Human, IInteractable
 
             // Finishes an earlier cut-short move. Example: 3 tiles were wanted, 1 was walked, so 2
             // remain. Next turn has 1 free: walk 1, 1 remains. The turn after has 2 free: walk the
-            // last 1 and advance the loop.
+            // last 1, run the loop's remaining actions and advance the loop.
             if (remainTilesToMove > 0)
             {
                 int tilesToMove;
@@ -382,10 +383,15 @@ public class Zombie : Human, IInteractable
 
                 pos += transform.forward * tilesToMove;
 
+                var move = Observable.FromCoroutine(() => MoveRoutine(tilesToMove));
                 if (remainTilesToMove <= 0)
+                {
                     currentBrainLoopIndex = ++currentBrainLoopIndex % brainLoop.Length;
+                    var rest = new ZombieLoop { actions = loop.actions.Skip(1).ToArray() };
+                    move = move.ContinueWith(_ => Observable.FromCoroutine(() => ProcessBrainRoutine(rest)));
+                }
 
-                return Observable.FromCoroutine(() => MoveRoutine(tilesToMove)).Do(_ => EndTurn());
+                return move.Do(_ => EndTurn());
             }
 
             // First attempt is partly blocked: walk what is free, store the rest, and keep the
@@ -712,9 +718,9 @@ public class Zombie : Human, IInteractable
         stunCount = 3;
 
         anim.SetBool(AnimKeys.isStuned, true);
-        // The icon shows one second later, presumably after the stun animation starts. The
-        // subscription is tied to this object's lifetime.
-        Observable.Timer(TimeSpan.FromSeconds(1)).Subscribe(_ => stunIcon.SetActive(true)).AddTo(this);
+        // The icon shows one second later, presumably after the stun animation starts, if the
+        // zombie is still stunned and alive then. The subscription is tied to this object's lifetime.
+        Observable.Timer(TimeSpan.FromSeconds(1)).Subscribe(_ => stunIcon.SetActive(isStunned && isDead == false)).AddTo(this);
     }
 
     [Button(ButtonSizes.Small)]

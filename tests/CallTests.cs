@@ -137,6 +137,8 @@ public class CallTests
         Assert.Equal(1, loaded.stageData.Single(s => s.levelIndex == 4).score);
         Assert.Equal(40, loaded.money);
         Assert.True(loaded.gotPistol);
+        loaded.money = 70;
+        Assert.Equal(70, Inventory.Load("slot").money);
 
         inventory.AddScoreData(new StageScoreData { levelIndex = 4, finished = true, clueFound = true, killedAllZombies = true });
         Assert.Equal(3, Inventory.Load("slot").stageData.Single(s => s.levelIndex == 4).score);

@@ -124,6 +124,15 @@ public class StageTests
         Assert.True(Within(4, () => Game.IsOpen<ItemShowOffMenu>()));
         Assert.Equal(1, P.brickCount);
         Assert.NotNull(Device.Find("useBrickButton"));
+
+        // A scene object is shown under the camera its end point is given for, and kept.
+        Assert.True(Within(4, () => !Game.IsOpen<ItemShowOffMenu>()));
+        var item = new GameObject("scene item");
+        var other = new GameObject("other camera").AddComponent<Camera>();
+        ItemShowOffMenu.Show().SetItem(item, false).SetFinalUIPos(Vector3.zero, other).Run();
+        Assert.Same(other.transform, item.transform.parent);
+        Assert.True(Within(4, () => !Game.IsOpen<ItemShowOffMenu>()));
+        Assert.True(item != null);
     }
 
     [Fact]
@@ -232,6 +241,12 @@ public class StageTests
         var start = Cam.position;
         Device.Drag(new Vector3(6, 0, 2), new Vector3(2, 0, 2));
         Assert.True(Cam.position.x > start.x + 2);
+        // A drag released over the UI still ends.
+        Hold((6, 2), (4, 2));
+        Device.Press("lifeText");
+        Device.PointerUp(last);
+        Device.Release("lifeText");
+        Assert.False(Game.Find<CameraController>().GetModule<DragModule>().isPlayerDragging);
         for (var i = 0; i < 3; i++) Game.Drag((6, 2), (2, 2));
         // The box's right side (x 24.5) less half the view's width (12.3).
         Assert.InRange(Cam.position.x, 12.1f, 12.3f);

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -161,6 +162,9 @@ public class TurnTests
         Game.Drag((2, 2), (3, 2));
         Game.Drag((3, 2), (3, 3));
         Assert.Equal((9, 3), Game.Tile("Z4"));
+        // The cut-short loop also turns after its move.
+        var loop = ((ZombieLoop[])typeof(Zombie).GetField("brainLoop", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Z("Z4")))[0];
+        loop.actions = new[] { loop.actions[0], new ZombieAction { actionType = ZombieAction.ActionType.Turn, angleToTurn = 180 } };
 
         Game.Drag((4, 3), (7, 3));
         Assert.Equal((7, 3), Game.Tile("Box"));
@@ -171,10 +175,11 @@ public class TurnTests
         Assert.Equal((6, 3), Game.Tile("Box"));
         Assert.Equal((7, 3), Game.Tile("Z4"));
         Assert.False(Z("Z4").isBlockedByFromFreeMove);
+        Assert.Equal(1, FacingX("Z4"));
 
         Game.Drag((5, 3), (5, 2));
         Assert.Equal((7, 3), Game.Tile("Z4"));
-        Assert.Equal(1, FacingX("Z4"));
+        Assert.Equal(-1, FacingX("Z4"));
     }
 
     [Fact]

@@ -19,8 +19,6 @@ namespace UniRx
 
         public static IObservable<long> Timer(TimeSpan dueTime) => Rx.Timer(dueTime, GameClock.Instance);
 
-        public static IObservable<long> Timer(float seconds) => Timer(TimeSpan.FromSeconds(seconds));
-
         public static IObservable<long> Interval(TimeSpan period) => Rx.Interval(period, GameClock.Instance);
 
         // ---------- frames ----------
