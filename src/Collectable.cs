@@ -160,7 +160,7 @@ public class Collectable : Interactable
             alreadyInteracted = true;
 
             player.anim.SetTrigger(Player.AnimKeys.onInteract);
-            player.anim.SetInteger(Player.AnimKeys.interactionType, 1);
+            player.anim.SetInteger(Player.AnimKeys.interactionType, (int)Player.AnimKeys.InteractionType.SearchItem);
             player.LookAtAnimated(transform.position);
 
             return Observable

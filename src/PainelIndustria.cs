@@ -95,7 +95,7 @@ public class PainelIndustria : Interactable
 
             // Player animation
             player.anim.SetTrigger(Player.AnimKeys.onInteract);
-            player.anim.SetInteger(Player.AnimKeys.interactionType, 0);
+            player.anim.SetInteger(Player.AnimKeys.interactionType, (int)Player.AnimKeys.InteractionType.Lever);
 
             // Audio
             audioSystem.Play("desligar painel industria");

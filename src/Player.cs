@@ -1045,7 +1045,7 @@ public class Player : Human
 					.AddTo(c);
 				
 				// Disposing this cancels both the particle hook and the attack.
-				RunAttackAnim(1, comboDirection).Subscribe(observer).AddTo(c);
+				RunAttackAnim((int)AnimKeys.AttackType.Combo, comboDirection).Subscribe(observer).AddTo(c);
 				return c;
 			});
 		}
@@ -1087,8 +1087,8 @@ public class Player : Human
 			isMyTurn = false;
 			audioSource.PlayOneShot(equipPistolClip);
 			anim.SetTrigger(AnimKeys.onAttack);
-			anim.SetInteger(AnimKeys.attackType, 0);
-			anim.SetInteger(AnimKeys.attackIndex, 0);
+			anim.SetInteger(AnimKeys.attackType, (int)AnimKeys.AttackType.Ranged);
+			anim.SetInteger(AnimKeys.attackIndex, (int)AnimKeys.RangedAttackType.Pistol);
 			state = PlayerState.UsingRangedWeapon;
 			
 			ChangeHandObject(HandObjectType.Pistol);
@@ -1143,8 +1143,8 @@ public class Player : Human
 			isMyTurn = false;
 			
 			anim.SetTrigger(AnimKeys.onAttack);
-			anim.SetInteger(AnimKeys.attackType, 0);
-			anim.SetInteger(AnimKeys.attackIndex, 1);
+			anim.SetInteger(AnimKeys.attackType, (int)AnimKeys.AttackType.Ranged);
+			anim.SetInteger(AnimKeys.attackIndex, (int)AnimKeys.RangedAttackType.Brick);
 			state = PlayerState.UsingRangedWeapon;
 			
 			ChangeHandObject(HandObjectType.Stone);
@@ -1255,7 +1255,7 @@ public class Player : Human
 				state = PlayerState.BeginMoveBox;
 				anim.SetBool(AnimKeys.isMovingBox, true);
 				anim.SetTrigger(AnimKeys.onInteract);
-				anim.SetInteger(AnimKeys.interactionType, 2);
+				anim.SetInteger(AnimKeys.interactionType, (int)AnimKeys.InteractionType.MoveBox);
 				anim.applyRootMotion = false;
 				
 				Func<Tile, Tile[]> GetTilesUntilThisOne = targetTile =>
