@@ -66,8 +66,7 @@ public class Brick : Interactable
         base.OnStoreTurnData(hashtable);
         // Only the mesh visibility goes into the snapshot; the brick count on Player is not
         // restored by this class.
-        bool activated = brickTransform.gameObject.activeSelf;
-        hashtable["geometry"] = activated;
+        hashtable["geometry"] = brickTransform.gameObject.activeSelf;
     }
 
     protected override void OnRewindTurn(Hashtable hashtable)

@@ -12,7 +12,7 @@ public class BulletFoundMenu : Menu<BulletFoundMenu>
 	[SerializeField]
 	private Transform hearthEndTrasnform;
 	
-	private void Quack(Vector3 screenPoint)
+	private void AnimateToEnd(Vector3 screenPoint)
 	{
 		hearthImage.transform.position = screenPoint;
 
@@ -39,6 +39,6 @@ public class BulletFoundMenu : Menu<BulletFoundMenu>
 		// The image is a screen-space UI element, so the world position is turned into screen
 		// pixels first.
 		var screenPoint = Camera.main.WorldToScreenPoint(wpos);
-		instance.Quack(screenPoint);
+		instance.AnimateToEnd(screenPoint);
 	}
 }

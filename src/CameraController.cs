@@ -26,10 +26,10 @@ public class CameraController : MonoBehaviour
         player = FindObjectOfType<Player>();
         cam = GetComponent<Camera>();
 
-        var monos = FindObjectsOfType<MonoBehaviour>().FilterCast<IHighlightObject>().ToArray();
+        var highlightables = FindObjectsOfType<MonoBehaviour>().FilterCast<IHighlightObject>().ToArray();
         var tiles = FindObjectsOfType<Tile>();
 
-        followModule = new FollowModule(camLimiter, height, panoramaPos, monos, tiles);
+        followModule = new FollowModule(camLimiter, height, panoramaPos, highlightables, tiles);
         cinematicModule = new CinematicModule();
         dragModule = new DragModule(followModule);
 

@@ -56,7 +56,7 @@ public class CinematicModule : CameraModule {
         this.initialPosition = this.transform.position;
         this.inCinematicMode = true;
         this.state = State.Begin;
-        FindNicePointToMove(zombie.transform, this.player.transform, out this.targetCinematicPoint, out var temp);
+        FindNicePointToMove(zombie.transform, this.player.transform, out this.targetCinematicPoint, out _);
     }
 
     public void EndCinematicCamera() {
@@ -70,10 +70,7 @@ public class CinematicModule : CameraModule {
             .OnComplete(() => inCinematicMode = false);
     }
 
-    private void FindNicePointToMove(Transform zombieTransform, Transform playerTransform, out Vector3 worldPoint, out Vector3 lookAtPoint) {
-        var zombie = zombieTransform;
-        var player = playerTransform;
-
+    private void FindNicePointToMove(Transform zombie, Transform player, out Vector3 worldPoint, out Vector3 lookAtPoint) {
         // Candidates sit 4 units above the midpoint and 4 units to either side of the zombie,
         // nearest to the current camera first, so the shot swings as little as possible.
         var centerPoint = (zombie.position + player.position) / 2;
@@ -104,9 +101,9 @@ public class CinematicModule : CameraModule {
         // 20 unit directions spaced PI/10 (18 degrees) apart, covering a full circle on the ground
         // plane.
         var points = Enumerable.Range(0, 20).Select(i => {
-            var a = Mathf.PI / 10 * i;
+            var angle = Mathf.PI / 10 * i;
 
-            return new Vector3(Mathf.Sin(a), 0, Mathf.Cos(a));
+            return new Vector3(Mathf.Sin(angle), 0, Mathf.Cos(angle));
         }).OrderBy(vector3 => Vector3.Distance(vector3, this.transform.position)).ToArray();
         
         for (var i = 0; i < 20; i++) {
@@ -139,8 +136,8 @@ public class CinematicModule : CameraModule {
             var targetAngle = Mathf.Atan2(direction.x, direction.z);
             var dirPoint = new Vector3(Mathf.Sin(targetAngle), 0, Mathf.Cos(targetAngle));
 
-            var lookP = Quaternion.LookRotation(dirPoint);
-            var quaternion = lookP * Quaternion.AngleAxis(-i, new Vector3(1, 0, 0));
+            var lookRotation = Quaternion.LookRotation(dirPoint);
+            var quaternion = lookRotation * Quaternion.AngleAxis(-i, new Vector3(1, 0, 0));
 
             goodDirection = quaternion * Vector3.forward;
 

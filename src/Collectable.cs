@@ -119,7 +119,7 @@ public class Collectable : Interactable
     [Button]
     void GenerateNewID() => id = Guid.NewGuid().ToString();
 
-    void OnCol(RewardType rewardType)
+    void OnCollect(RewardType rewardType)
     {
         switch (rewardType)
         {
@@ -200,22 +200,22 @@ public class Collectable : Interactable
                  }
                  temporaryInventory.money += reward;
                  moneyCollectionParticle.Play();
-                 OnCol(RewardType.Money);
+                 OnCollect(RewardType.Money);
                  break;
              case RewardType.Clue:
                  // Stores the active scene build index, not the clue file.
                  temporaryInventory.clue = SceneManager.GetActiveScene().buildIndex;
-                 OnCol(RewardType.Clue);
+                 OnCollect(RewardType.Clue);
                  break;
              case RewardType.Life:
                  // Lives go into the persistent inventory; money, clues and bullets go into the
                  // temporary one.
                  inventory.life      += life;
-                 OnCol(RewardType.Life);
+                 OnCollect(RewardType.Life);
                  break;
              case RewardType.Bullet:
                  temporaryInventory.bullets += bullets;
-                 OnCol(RewardType.Bullet);
+                 OnCollect(RewardType.Bullet);
                  break;
              default:
                  Debug.LogException(new ArgumentOutOfRangeException("rewardType"));

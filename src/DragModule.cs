@@ -32,12 +32,12 @@ public class DragModule : CameraModule {
     /// mode, or while the player is drawing a walk path.
     /// </summary>
     public override void Update() {
-        var pcDragCondition =
+        var ignoreDrag =
             EventSystem.current.IsPointerOverGameObject() && isPlayerDragging == false ||
             followModule.isOnPanoramaMode ||
             player.isCreatingWalkPath;
 
-        if(pcDragCondition) {
+        if(ignoreDrag) {
             return;
         }
 

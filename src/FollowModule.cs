@@ -150,10 +150,9 @@ public class FollowModule : CameraModule {
     public Vector3 ClampInsideBounds(Vector3 curPos) {
         if(camLimiter == null) return curPos;
             
-        float camHeight = cameraHeight;
         // Visible height at cameraHeight depth for the vertical field of view; with FOV 60 and
         // height 10, about 11.5.
-        float visHeight = 2.0f * camHeight * Mathf.Tan(camera.fieldOfView * 0.5f * Mathf.Deg2Rad);
+        float visHeight = 2.0f * cameraHeight * Mathf.Tan(camera.fieldOfView * 0.5f * Mathf.Deg2Rad);
 
         var camWidth   = visHeight * camera.aspect;
         var halfVisWid = camWidth  / 2;
@@ -162,10 +161,9 @@ public class FollowModule : CameraModule {
         var camMax = camLimiter.bounds.max;
 
         //Posiciona a camera para parar de seguir o player quando chegar no limite do objeto camLimited
-        var nextCamPos = new Vector3(Mathf.Clamp(curPos.x, camMin.x + halfVisWid, camMax.x - halfVisWid),
-                                     curPos.y,
-                                     Mathf.Clamp(curPos.z, camMin.z + visHeight, camMax.z));
-        return nextCamPos;
+        return new Vector3(Mathf.Clamp(curPos.x, camMin.x + halfVisWid, camMax.x - halfVisWid),
+                           curPos.y,
+                           Mathf.Clamp(curPos.z, camMin.z + visHeight, camMax.z));
     }
 
     public void SetPanoramaMode(bool panoramaState) {
@@ -197,10 +195,10 @@ public class FollowModule : CameraModule {
         highlightables.ForEach(h => h.SetOutline(panoramaState));
     }
 
-    IObservable<bool> panoramaStageChangeStream;
+    IObservable<bool> panoramaStateChangeStream;
     public IObservable<bool> OnPanoramaStateChangeAsObservable()
     {
         // The stream is made once and cached, so every caller shares it.
-        return this.panoramaStageChangeStream ?? (this.panoramaStageChangeStream = this.ObserveEveryValueChanged(a => a.isOnPanoramaMode));
+        return this.panoramaStateChangeStream ?? (this.panoramaStateChangeStream = this.ObserveEveryValueChanged(a => a.isOnPanoramaMode));
     }
 }

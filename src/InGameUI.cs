@@ -74,8 +74,8 @@ public class InGameUI : Menu<InGameUI>
         isPlayerReadyToPlace.BindToButtonOnClick(useBrickButton,
             _ => { player.UseBrick(); }).AddTo(this);
         
-        player.ObserveEveryValueChanged(p => p.brickCount > 0).Subscribe(a => {
-            useBrickButton.gameObject.SetActive(a);
+        player.ObserveEveryValueChanged(p => p.brickCount > 0).Subscribe(hasBricks => {
+            useBrickButton.gameObject.SetActive(hasBricks);
         }).AddTo(this);
 
         // Pulses the brick button forever, starting after a 2 s delay.

@@ -15,7 +15,7 @@ public class ItemShowOffMenu : Menu<ItemShowOffMenu>
 		cam = Camera.main;
 	}
 
-	public void DoShit(ShowSetup showSetup)
+	public void ShowItem(ShowSetup showSetup)
 	{
 		GameObject item = showSetup.itemGO;
 
@@ -83,7 +83,7 @@ public class ItemShowOffMenu : Menu<ItemShowOffMenu>
 	public static void Show(ShowSetup showSetup)
 	{
 		Open();
-		instance.DoShit(showSetup);
+		instance.ShowItem(showSetup);
 	}
 
 	public static IObservable<Unit> ShowAsObservable(ShowSetup showSetup)

@@ -18,7 +18,7 @@ public class LifeFoundMenu : Menu<LifeFoundMenu>
 	/// <summary>
 	/// Same timing as the bullet menu: about 2.7 s from start to Close.
 	/// </summary>
-	private void Quack(Vector3 screenPoint)
+	private void AnimateToEnd(Vector3 screenPoint)
 	{
 		hearthImage.transform.position = screenPoint;
 
@@ -38,6 +38,6 @@ public class LifeFoundMenu : Menu<LifeFoundMenu>
 		Open();
 		// The world position is turned into screen pixels for the UI image.
 		var screenPoint = Camera.main.WorldToScreenPoint(wpos);
-		instance.Quack(screenPoint);
+		instance.AnimateToEnd(screenPoint);
 	}
 }

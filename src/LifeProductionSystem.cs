@@ -74,9 +74,9 @@ public class LifeProductionSystem : MonoBehaviour
 
         // The value is true while still counting down. The show clip plays on entering that state
         // and the hide clip on leaving it, whether by finishing or by collecting.
-        this.ObserveEveryValueChanged(_ => isProducingLife && !lifeProductionFinalized).DistinctUntilChanged().Subscribe(isFinalized =>
+        this.ObserveEveryValueChanged(_ => isProducingLife && !lifeProductionFinalized).DistinctUntilChanged().Subscribe(isCountingDown =>
         {
-            lifeProductionAnimation.Play((isFinalized ? showAnimationClip : hideAnimationClip).name);
+            lifeProductionAnimation.Play((isCountingDown ? showAnimationClip : hideAnimationClip).name);
         }).AddTo(this);
     }
 

@@ -10,11 +10,11 @@ using Sirenix.OdinInspector;
 /// <summary>
 /// Pairs a 0-based chapter index with a 0-based level index.
 /// </summary>
-public struct TEEE
+public struct ChapterLevelIndex
 {
     public int chapterIndex, levelIndex;
 
-    public TEEE(int chapterIndex, int levelIndex)
+    public ChapterLevelIndex(int chapterIndex, int levelIndex)
     {
         this.chapterIndex = chapterIndex;
         this.levelIndex = levelIndex;
@@ -68,7 +68,7 @@ public class MainMenu : Menu<MainMenu> {
     public CurrentMenu currentMenu;
     public static CurrentMenu initialMenu;
     
-    public TEEE lastPlayed;
+    public ChapterLevelIndex lastPlayed;
 
     private LifeProductionSystem lifeProductionSystem;
     private DailyRewardSystem dailyRewardSystem;
@@ -190,7 +190,7 @@ public class MainMenu : Menu<MainMenu> {
             {
                 if (!allStages.chapters[i].stages[j].completed)
                 {
-                    lastPlayed = new TEEE(i, j);
+                    lastPlayed = new ChapterLevelIndex(i, j);
 
                     // The label is shown 1-based, e.g. chapter index 0 and stage index 2 give
                     // "CHAPT 1 / LEVEL 3".

@@ -84,8 +84,8 @@ public class MainMenuScene : MonoBehaviour
         SceneLoader.LoadScene(sceneIndex);
     }
     
-    GameObject GetRandom(GameObject[] oo)
+    GameObject GetRandom(GameObject[] candidates)
     {
-        return oo[UnityEngine.Random.Range(0, oo.Length)];
+        return candidates[UnityEngine.Random.Range(0, candidates.Length)];
     } 
 }

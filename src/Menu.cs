@@ -97,10 +97,9 @@ public abstract class Menu<T> : Menu where T : Menu<T>
             return;
         }
 
-        var _ = instance;
-        _.RunCloseAnimation(() =>
+        instance.RunCloseAnimation(() =>
         {
-            // Reads instance when the animation ends, not the captured reference.
+            // Reads instance when the animation ends.
             MenuManager.instance.CloseMenu(instance);
         });
         

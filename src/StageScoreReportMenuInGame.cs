@@ -153,15 +153,13 @@ public class StageScoreReportMenuInGame : Menu<StageScoreReportMenuInGame>
     /// </summary>
     public static StageScoreData GetStageScoreData()
     {
-        StageScoreData scoreData = new StageScoreData()
+        return new StageScoreData()
         {
             finished = GameManager.instance.stageCompleted,
             levelIndex = SceneManager.GetActiveScene().buildIndex,
             clueFound = Player.instance.temporaryInventory.hasClue,
             killedAllZombies = FindObjectsOfType<Zombie>().All((Zombie z) => z.isDead)
         };
-
-        return scoreData;
     }
 
     /// <summary>

@@ -143,21 +143,21 @@ public class StagesMenu : SimpleMenu<StagesMenu>
         // Ignores a release with no recorded press start.
         if (init == Vector2.zero) return;
             
-        Vector2 max = Camera.main.ScreenToViewportPoint(endPoint);
+        Vector2 end = Camera.main.ScreenToViewportPoint(endPoint);
         
-        var swypeDistance = Vector2.Distance(init, max);
-        var   swypeVector   = max - init;
+        var swypeDistance = Vector2.Distance(init, end);
+        var   swypeVector   = end - init;
         // Threshold is in viewport units, so 0.2 is a fifth of the screen regardless of
         // resolution.
         var   isSwipe       = swypeDistance >= 0.2f && Mathf.Abs(swypeVector.x) > Mathf.Abs(swypeVector.y);
 
         // Only a mostly horizontal swipe of enough length turns the page; non-positive x counts as
         // previous.
-        var isHorizontal = swypeVector.x > 0;
+        var isRightward = swypeVector.x > 0;
 
         if (isSwipe)
         {
-            if (isHorizontal)
+            if (isRightward)
             {
                 NextTab();
             }

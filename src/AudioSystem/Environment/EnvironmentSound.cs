@@ -141,7 +141,7 @@ namespace AudioSystem.Environment
             var exit = collider.OnTriggerExitAsObservable().Select(_ => Mode.Exit);
 
             UniRx.Observable.Merge(enter, exit)
-                .Subscribe(activatedMode => Quack(activatedMode))
+                .Subscribe(activatedMode => HandleTrigger(activatedMode))
                 .AddTo(disposable);
         }
 
@@ -151,7 +151,7 @@ namespace AudioSystem.Environment
         }
 
 
-        public void Quack(Mode activatedMode)
+        public void HandleTrigger(Mode activatedMode)
         {
             // Enter and exit both arrive here; only the chosen mode goes through.
             if (mode == activatedMode)

@@ -32,8 +32,7 @@ namespace Setups.Stages
 
         private static ValueDropdownList<int> StageToBuildIndex()
         {
-            var list = new ValueDropdownList<int>();
-            return list;
+            return new ValueDropdownList<int>();
         }
     }
 }

@@ -99,7 +99,7 @@ namespace Menus.MainMenu.Clues
                         initPoint = touch.position;
                         break;
                     case TouchPhase.Ended:
-                        Calculate(initPoint, touch.position);
+                        CalculateSwipe(initPoint, touch.position);
                         break;
                 }
             }
@@ -111,7 +111,7 @@ namespace Menus.MainMenu.Clues
                 }
                 if (Input.GetMouseButtonUp(0))
                 {
-                    Calculate(initPoint, Input.mousePosition);
+                    CalculateSwipe(initPoint, Input.mousePosition);
                 }
             }
         }
@@ -120,7 +120,7 @@ namespace Menus.MainMenu.Clues
         /// Drags of 20 pixels or less are ignored. A leftward drag (start x greater than end x)
         /// goes to the next page.
         /// </summary>
-        void Calculate(Vector2 init, Vector2 end)
+        void CalculateSwipe(Vector2 init, Vector2 end)
         {
             Vector2 subtraction = init - end;
 
