@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Public calls that no screen reaches (job 24) and the inventory's saving (job 25).</summary>
+/// <summary>Public calls that no screen reaches and the inventory's saving.</summary>
 public class CallTests
 {
     static bool Interactable(string name) => Game.Find<Button>(name).interactable;

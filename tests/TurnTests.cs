@@ -4,7 +4,7 @@ using TMPro;
 using UnityEngine;
 using Xunit;
 
-/// <summary>A stage's turns: the zombies' turn, death, undo and the exit (jobs 17–20), and the rules under them.</summary>
+/// <summary>A stage's turns: the zombies' turn, death, undo and the exit, and the rules under them.</summary>
 public class TurnTests
 {
     /// <summary>Along row 2 and up column 5 to the door's proxy (5,4) and the exit (5,5), out of every zombie's sight.</summary>
